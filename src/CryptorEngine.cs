@@ -15,13 +15,17 @@ namespace AdmFirewall
 		public string Encrypt( string texto, bool useHashing )
 		{
 			using ( Aes aes = Aes.Create() )
-			using ( ICryptoTransform cifra = aes.CreateEncryptor( getChave( useHashing ), aes.IV ) )
 			{
+				byte[] iv = aes.IV;
 				byte[] dados = Encoding.UTF8.GetBytes( texto );
-				byte[] cifrado = cifra.TransformFinalBlock( dados, 0, dados.Length );
-				byte[] saida = new byte[ aes.IV.Length + cifrado.Length ];
-				aes.IV.CopyTo( saida, 0 );
-				cifrado.CopyTo( saida, aes.IV.Length );
+				byte[] cifrado;
+				using ( ICryptoTransform cifra = aes.CreateEncryptor( getChave( useHashing ), iv ) )
+				{
+					cifrado = cifra.TransformFinalBlock( dados, 0, dados.Length );
+				}
+				byte[] saida = new byte[ iv.Length + cifrado.Length ];
+				iv.CopyTo( saida, 0 );
+				cifrado.CopyTo( saida, iv.Length );
 				return Convert.ToBase64String( saida );
 			}
 		}
