@@ -12,7 +12,7 @@ namespace AdmFirewall.Tests
 
 		private string arquivo( string nome )
 		{
-			return File.ReadAllText( config.getLocal() + "\\" + nome );
+			return config.getLocal() + "\\" + nome;
 		}
 
 		[Fact]
@@ -20,10 +20,10 @@ namespace AdmFirewall.Tests
 		{
 			Assert.True( config.gravaServidor( "servidor.exemplo" ) );
 			Assert.Equal( "servidor.exemplo", config.getIPServidor() );
-			Assert.DoesNotContain( "servidor.exemplo", arquivo( "admfw_srv.cfg" ) );
+			Assert.DoesNotContain( "servidor.exemplo", File.ReadAllText( arquivo( "admfw_srv.cfg" ) ) );
 
 			Assert.True( config.gravaServidor( "" ) );
-			Assert.False( File.Exists( config.getLocal() + "\\admfw_srv.cfg" ) );
+			Assert.False( File.Exists( arquivo( "admfw_srv.cfg" ) ) );
 			Assert.Equal( "", config.getIPServidor() );
 		}
 
@@ -32,9 +32,9 @@ namespace AdmFirewall.Tests
 		{
 			Assert.True( config.gravaUserSenha( "joão", "s3nha|x" ) );
 			Assert.Equal( "joão|s3nha|x", config.getUserSenha() );
-			Assert.DoesNotContain( "s3nha", arquivo( "admfw_usr.cfg" ) );
+			Assert.DoesNotContain( "s3nha", File.ReadAllText( arquivo( "admfw_usr.cfg" ) ) );
 
-			File.Delete( config.getLocal() + "\\admfw_usr.cfg" );
+			File.Delete( arquivo( "admfw_usr.cfg" ) );
 			Assert.Null( config.getUserSenha() );
 		}
 	}
