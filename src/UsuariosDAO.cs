@@ -31,7 +31,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
@@ -67,7 +67,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
@@ -90,7 +90,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
@@ -119,12 +119,13 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
                 conn.Open();
                 cmd.Connection = conn;
+                cmd.Transaction = conn.BeginTransaction();
                 cmd.CommandText = "update usuarios" +
                                     " set senha = aes_encrypt(?, concat(usuarioID,'|',usuario)) where usuarioID = " + userID;
                 cmd.Parameters.AddWithValue("@senha", nova_senha ?? "");
@@ -135,6 +136,7 @@ namespace AdmFirewall
                                     " set senha = encrypt(?) where usuarioID = " + userID;
                 cmd.Parameters.AddWithValue("@senha", nova_senha ?? "");
                 cmd.ExecuteNonQuery();
+                cmd.Transaction.Commit();
                 conn.Close();
                 return true;
             }
@@ -149,7 +151,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
@@ -168,7 +170,7 @@ namespace AdmFirewall
             }
             catch (System.Exception erro)
             {
-                erro.Message.ToString();
+                Console.WriteLine("Erro encontrado: " + erro);
                 return false;
             }
         }
@@ -177,7 +179,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
@@ -229,7 +231,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
@@ -273,7 +275,7 @@ namespace AdmFirewall
             try
             {
                 Http http = new Http();
-                OdbcConnection conn = new OdbcConnection();
+                using OdbcConnection conn = new OdbcConnection();
                 OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
