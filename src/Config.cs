@@ -12,9 +12,9 @@ namespace AdmFirewall
 			{
 				return Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData );
 			}
-			catch( Exception z )
+			catch( Exception e )
 			{
-				MessageBox.Show( z.Message );
+				MessageBox.Show( e.Message );
 				return "";
 			}
 		}
@@ -26,11 +26,11 @@ namespace AdmFirewall
 		public bool gravaServidor( string IP ) {
 			try
 			{
-				string str = getLocal() + "\\admfw_srv.cfg";
-				File.Delete( str );
+				string fullName = getLocal() + "\\admfw_srv.cfg";
+				File.Delete( fullName );
 				if ( IP != "" )
 				{
-					FileInfo fileInfo = new FileInfo( str );
+					FileInfo fileInfo = new FileInfo( fullName );
 					StreamWriter sw = fileInfo.CreateText();
 					CryptorEngine cryptor = new CryptorEngine();
 					sw.Write( cryptor.Encrypt( IP, true ) );
@@ -48,9 +48,9 @@ namespace AdmFirewall
 		public bool gravaUserSenha( string usuario, string senha ) {
 			try
 			{
-				string str = getLocal() + "\\admfw_usr.cfg";
-				File.Delete( str );
-				FileInfo fileInfo = new FileInfo( str );
+				string fullName = getLocal() + "\\admfw_usr.cfg";
+				File.Delete( fullName );
+				FileInfo fileInfo = new FileInfo( fullName );
 				StreamWriter sw = fileInfo.CreateText();
 				CryptorEngine cryptor = new CryptorEngine();
 				// Both values are kept as one "usuario|senha" string in a single encrypted
@@ -83,9 +83,9 @@ namespace AdmFirewall
 				StreamReader read = File.OpenText( fullName );
 				CryptorEngine cryptor = new CryptorEngine();
 				// Only the first line is read, which matches the single Write in gravaServidor.
-				string senhaCrypt = read.ReadLine();
+				string ipCrypt = read.ReadLine();
 				read.Close();
-				return cryptor.Decrypt( senhaCrypt, true );
+				return cryptor.Decrypt( ipCrypt, true );
 			}
 			catch( Exception e )
 			{
@@ -111,9 +111,9 @@ namespace AdmFirewall
 
 				return cryptor.Decrypt( senhaCrypt, true );
 			}
-			catch( Exception z )
+			catch( Exception e )
 			{
-				MessageBox.Show( "Erro encontrado: " + z, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Hand );
+				MessageBox.Show( "Erro encontrado: " + e, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Hand );
 				return null;
 			}
 		}
