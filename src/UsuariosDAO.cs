@@ -13,7 +13,6 @@ namespace AdmFirewall
             {
                 Http http = new Http();
                 OdbcConnection conn = new OdbcConnection();
-                OdbcCommand cmd = new OdbcCommand();
                 string stringConn = "Driver={MySQL ODBC 5.1 Driver};Server=" + http.getServidor() + ";Database=admfirewall;uid=admfirewall;pwd=CHANGE_ME;";
                 conn.ConnectionString = stringConn;
                 conn.Open();
